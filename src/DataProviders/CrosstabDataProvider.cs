@@ -11,7 +11,7 @@ using ChartFX.WinForms.Internal;
 
 namespace ChartFX.WinForms.DataProviders
 {
-    [TypeConverter(typeof(InstanceDescriptorConverter))]
+    [TypeConverter(typeof(CrossTabConverter))]
     public class CrosstabDataProvider : ChartFX.WinForms.Internal.IDataProviderEx
     {
         public class CrossTabConverter : TypeConverter
@@ -176,6 +176,8 @@ namespace ChartFX.WinForms.DataProviders
             }
             set
             {
+                UnhookDataChanged();
+                _dataProvider = null;
                 _dataSource = value;
                 RefreshDataProvider(_dataSource);
             }
@@ -401,6 +403,7 @@ namespace ChartFX.WinForms.DataProviders
                 pointCounter = -1;
                 seriesCounter = -1;
                 _pointKeys = new Hashtable();
+                _seriesPointCounts = new Hashtable();
                 hasMissingRows = false;
                 hasMissingValues = false;
             }
