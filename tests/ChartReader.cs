@@ -30,15 +30,23 @@ namespace ChartFX.WinForms.Data.Tests
 		}
 
 		/// <summary>
+		/// The chart's field maps.
+		/// </summary>
+		public static FieldMapCollection FieldMaps(params FieldMap[] maps)
+		{
+			FieldMapCollection fieldMaps = new FieldMapCollection();
+			foreach (FieldMap map in maps)
+				fieldMaps.Add(map);
+			return fieldMaps;
+		}
+
+		/// <summary>
 		/// Hands the field maps to the crosstab, reads its rows as "series:point:label=value" (with "~fromValue"
 		/// when there is one), then names the series with PostColumnItems().
 		/// </summary>
 		public static string ReadCrosstab(IDataProviderEx crosstab, params FieldMap[] maps)
 		{
-			FieldMapCollection fieldMaps = new FieldMapCollection();
-			foreach (FieldMap map in maps)
-				fieldMaps.Add(map);
-			string[] names = crosstab.TransformFieldMap(fieldMaps).Select(map => map.Name).ToArray();
+			string[] names = crosstab.TransformFieldMap(FieldMaps(maps)).Select(map => map.Name).ToArray();
 			IEnumerable<string> rows = Read(crosstab).Select(row =>
 				string.Format(CultureInfo.InvariantCulture, "{0}:{1}:{2}={3}", row[names[0]], row[names[1]], row[names[3]], row[names[2]])
 				+ (names.Length > 4 ? string.Format(CultureInfo.InvariantCulture, "~{0}", row[names[4]]) : ""));

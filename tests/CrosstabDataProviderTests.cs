@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.ComponentModel.Design.Serialization;
 using System.Globalization;
+using System.Linq;
 using ChartFX.WinForms.DataProviders;
 using ChartFX.WinForms.Internal;
 using Xunit;
@@ -49,10 +50,8 @@ namespace ChartFX.WinForms.Data.Tests
 		public void DateRowHeadingGivesXValuesUnlessDatesAsLabels(RowHeadingSettings settings, string field)
 		{
 			IDataProviderEx crosstab = new CrosstabDataProvider(Sales(NewSale("North", "Jan", 10))) { RowHeadingSettings = settings };
-			FieldMapCollection maps = new FieldMapCollection();
-			maps.Add(new FieldMap("Region", FieldUsage.ColumnHeading));
-			maps.Add(new FieldMap("Day", FieldUsage.RowHeading));
-			maps.Add(new FieldMap("Amount", FieldUsage.Value));
+			FieldMapCollection maps = ChartReader.FieldMaps(
+				new FieldMap("Region", FieldUsage.ColumnHeading), new FieldMap("Day", FieldUsage.RowHeading), new FieldMap("Amount", FieldUsage.Value));
 
 			Assert.Equal(field, crosstab.TransformFieldMap(maps)[3].Name);
 			Assert.Equal(new DateTime(2024, 1, 31), ChartReader.Read(crosstab)[0][field]);
@@ -114,12 +113,7 @@ namespace ChartFX.WinForms.Data.Tests
 		public void RefusesAFieldMapWithoutAHeadingOrValue(FieldUsage missing, string message)
 		{
 			IDataProviderEx crosstab = new CrosstabDataProvider(Sales(NewSale("North", "Jan", 10)));
-			FieldMapCollection maps = new FieldMapCollection();
-			foreach (FieldMap map in RegionMonthAmount)
-			{
-				if (map.Usage != missing)
-					maps.Add(map);
-			}
+			FieldMapCollection maps = ChartReader.FieldMaps(RegionMonthAmount.Where(map => map.Usage != missing).ToArray());
 
 			Assert.Equal(message, Assert.Throws<Exception>(() => crosstab.TransformFieldMap(maps)).Message);
 		}
