@@ -200,6 +200,9 @@ namespace ChartFX.WinForms.DataProviders
 			case TypeCode.Int32:
 				return int.Parse(v,xml.Culture);
 
+			case TypeCode.Int64:
+				return long.Parse(v,xml.Culture);
+
 			case TypeCode.String:
 				return v;
 			}

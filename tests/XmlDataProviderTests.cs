@@ -53,6 +53,7 @@ namespace ChartFX.WinForms.Data.Tests
 			doc.LoadXml("<DATA><COLUMNS><COLUMN NAME='A' TYPE='Integer'/></COLUMNS><ROW A='1' B='x'/><ROW A='2' B='y'/></DATA>");
 			XmlDataProvider nodeList = new XmlDataProvider();
 			nodeList.Columns.Add(new XmlColumn("B", typeof(string), "Bee"));
+			nodeList.Columns.Add(new XmlColumn("A", typeof(long)));
 			nodeList.Load(doc.SelectNodes("/DATA/ROW"));
 			XmlDataProvider navigators = new XmlDataProvider();
 			navigators.Load(doc.CreateNavigator().Select("/DATA/*"));
@@ -61,7 +62,10 @@ namespace ChartFX.WinForms.Data.Tests
 			nodesWithColumns.Load(doc.DocumentElement.ChildNodes.Cast<XmlNode>().ToList());
 
 			Assert.Equal("Bee", ((IDataProvider)nodeList).GetItemProperties()["B"].DisplayName);
-			Assert.Equal(new object[] { "x", "y" }, ChartReader.Read(nodeList).Select(row => row["B"]));
+			var rows = ChartReader.Read(nodeList);
+			Assert.Equal(new object[] { "x", "y" }, rows.Select(row => row["B"]));
+			Assert.Equal(new object[] { 1L, 2L }, rows.Select(row => row["A"]));
+			Assert.Equal(rows, ChartReader.Read(nodeList));
 			Assert.Equal(new object[] { 1, 2 }, ChartReader.Read(navigators).Select(row => row["A"]));
 			Assert.Equal(new[] { "B" }, ChartReader.Read(nodesWithColumns).Select(row => row.Keys.Single()).Distinct());
 		}

@@ -237,7 +237,13 @@ namespace ChartFX.WinForms.DataProviders {
 
         int IDataProvider.Position {
             get { return -1; }
-            set { }
+            set {
+                if (value != -1)
+                    return;
+                rowNode = null;
+                if (this._rowIterator != null)
+                    this._rowIterator.Reset();
+            }
         }
 
         int IDataProvider.Count {
