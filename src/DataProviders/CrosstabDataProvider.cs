@@ -56,9 +56,9 @@ namespace ChartFX.WinForms.DataProviders
 
         private string _separator = null;
 
-        internal double fromValue = 0.0;
-
         internal double valueNumber = 0.0;
+
+        internal double fromValue = 0.0;
 
         internal object lastKey = null;
 
@@ -86,9 +86,9 @@ namespace ChartFX.WinForms.DataProviders
 
         private string _nullColumnHeading;
 
-        internal bool hasMissingRows = false;
+        internal bool hasMissingValue = false;
 
-        internal bool hasMissingValues = false;
+        internal bool hasMissingFromValue = false;
 
         private bool _hasFromValue = false;
 
@@ -242,8 +242,8 @@ namespace ChartFX.WinForms.DataProviders
                 object fromRaw = null;
                 object valueRaw = null;
                 object columnKey = null;
-                hasMissingRows = false;
-                hasMissingValues = false;
+                hasMissingValue = false;
+                hasMissingFromValue = false;
                 object current = _dataProvider.Current;
                 PropertyDescriptorCollection itemProperties = _dataProvider.GetItemProperties();
                 foreach (FieldMap fieldMap in _fieldMap)
@@ -308,19 +308,19 @@ namespace ChartFX.WinForms.DataProviders
                 AddSeriesKey(columnKey);
                 if (valueRaw != null && valueRaw != System.DBNull.Value)
                 {
-                    fromValue = ConvertDataToDouble(_valueType, valueRaw);
+                    valueNumber = ConvertDataToDouble(_valueType, valueRaw);
                 }
                 else
                 {
-                    hasMissingRows = true;
+                    hasMissingValue = true;
                 }
                 if (!_hasFromValue || (fromRaw != null && fromRaw != System.DBNull.Value))
                 {
-                    valueNumber = ConvertDataToDouble(_fromType, fromRaw);
+                    fromValue = ConvertDataToDouble(_fromType, fromRaw);
                 }
                 else
                 {
-                    hasMissingValues = true;
+                    hasMissingFromValue = true;
                 }
                 return this;
             }
@@ -396,16 +396,16 @@ namespace ChartFX.WinForms.DataProviders
                     return;
                 }
                 _dataProvider.Position = -1;
-                fromValue = 0.0;
                 valueNumber = 0.0;
+                fromValue = 0.0;
                 lastKey = null;
                 _xValueData = null;
                 pointCounter = -1;
                 seriesCounter = -1;
                 _pointKeys = new Hashtable();
                 _seriesPointCounts = new Hashtable();
-                hasMissingRows = false;
-                hasMissingValues = false;
+                hasMissingValue = false;
+                hasMissingFromValue = false;
             }
         }
 

@@ -29,28 +29,28 @@ namespace ChartFX.WinForms.DataProviders {
         }
 
         public override object GetValue(object component) {
-            var info = (CrosstabDataProvider) component;
+            var provider = (CrosstabDataProvider) component;
             switch (usage) {
                 case FieldUsage.Label:
-                    return info.lastKey;
+                    return provider.lastKey;
 
                 case FieldUsage.Value:
-                    if (info.hasMissingRows) {
+                    if (provider.hasMissingValue) {
                         return null;
                     }
-                    return info.fromValue;
+                    return provider.valueNumber;
 
                 case FieldUsage.FromValue:
-                    if (info.hasMissingValues) {
+                    if (provider.hasMissingFromValue) {
                         return null;
                     }
-                    return info.valueNumber;
+                    return provider.fromValue;
 
                 case FieldUsage.Series:
-                    return info.seriesCounter;
+                    return provider.seriesCounter;
 
                 case FieldUsage.Point:
-                    return info.pointCounter;
+                    return provider.pointCounter;
             }
             throw new Exception(string.Format(ResourceStrings.GetString("InvalidCrossTabField"), usage));
         }
