@@ -698,84 +698,39 @@ namespace ChartFX.WinForms.DataProviders
             switch (tc)
             {
                 case TypeCode.Boolean:
+                    if ((bool)data)
                     {
-                        bool num = (bool)data;
-                        if (num)
-                        {
-                            return 1.0;
-                        }
-                        return 0.0;
+                        return 1.0;
                     }
+                    return 0.0;
                 case TypeCode.SByte:
-                    {
-                        sbyte b = (sbyte)data;
-                        return b;
-                    }
+                    return (sbyte)data;
                 case TypeCode.Byte:
-                    {
-                        byte b2 = (byte)data;
-                        return b2;
-                    }
+                    return (byte)data;
                 case TypeCode.Char:
-                    {
-                        char c = (char)data;
-                        return c;
-                    }
+                    return (char)data;
                 case TypeCode.Int16:
-                    {
-                        short num2 = (short)data;
-                        return num2;
-                    }
+                    return (short)data;
                 case TypeCode.UInt16:
-                    {
-                        ushort num3 = (ushort)data;
-                        return num3;
-                    }
+                    return (ushort)data;
                 case TypeCode.Int32:
-                    {
-                        int num4 = (int)data;
-                        return num4;
-                    }
+                    return (int)data;
                 case TypeCode.UInt32:
-                    {
-                        uint num5 = (uint)data;
-                        return num5;
-                    }
+                    return (uint)data;
                 case TypeCode.Int64:
-                    {
-                        long num6 = (long)data;
-                        return num6;
-                    }
+                    return (long)data;
                 case TypeCode.UInt64:
-                    {
-                        ulong num7 = (ulong)data;
-                        return num7;
-                    }
+                    return (ulong)data;
                 case TypeCode.Single:
-                    {
-                        float num8 = (float)data;
-                        return num8;
-                    }
+                    return (float)data;
                 case TypeCode.Double:
-                    {
-                        double num9 = (double)data;
-                        return num9;
-                    }
+                    return (double)data;
                 case TypeCode.Decimal:
-                    {
-                        decimal num10 = (decimal)data;
-                        return decimal.ToDouble(num10);
-                    }
+                    return decimal.ToDouble((decimal)data);
                 case TypeCode.DateTime:
-                    {
-                        DateTime dateTime = (DateTime)data;
-                        return dateTime.ToOADate();
-                    }
+                    return ((DateTime)data).ToOADate();
                 case TypeCode.String:
-                    {
-                        string text = (string)data;
-                        return double.Parse(text, _culture);
-                    }
+                    return double.Parse((string)data, _culture);
                 default:
                     return 0.0;
             }
@@ -786,40 +741,19 @@ namespace ChartFX.WinForms.DataProviders
             switch (tc)
             {
                 case TypeCode.Boolean:
-                    {
-                        bool flag = (bool)raw;
-                        return flag.ToString(_culture);
-                    }
+                    return ((bool)raw).ToString(_culture);
                 case TypeCode.Byte:
-                    {
-                        byte num = (byte)raw;
-                        return num.ToString(_culture);
-                    }
+                    return ((byte)raw).ToString(_culture);
                 case TypeCode.Int16:
-                    {
-                        short num2 = (short)raw;
-                        return num2.ToString(_culture);
-                    }
+                    return ((short)raw).ToString(_culture);
                 case TypeCode.Int32:
-                    {
-                        int num3 = (int)raw;
-                        return num3.ToString(_culture);
-                    }
+                    return ((int)raw).ToString(_culture);
                 case TypeCode.Single:
-                    {
-                        float num4 = (float)raw;
-                        return num4.ToString(_culture);
-                    }
+                    return ((float)raw).ToString(_culture);
                 case TypeCode.Double:
-                    {
-                        double num5 = (double)raw;
-                        return num5.ToString(_culture);
-                    }
+                    return ((double)raw).ToString(_culture);
                 case TypeCode.DateTime:
-                    {
-                        DateTime dateTime = (DateTime)raw;
-                        return dateTime.ToString(_dateFormat, _culture);
-                    }
+                    return ((DateTime)raw).ToString(_dateFormat, _culture);
                 default:
                     return raw.ToString();
             }
