@@ -128,10 +128,10 @@ namespace ChartFX.WinForms.DataProviders
             XmlDataProvider xml = (XmlDataProvider)o;
             string v=null;
             XPathNavigator c=xml.CurrentNode;
-            bool h=c.HasChildren;
+            bool rowsAsElements=c.HasChildren;
             if(xml.RowsAsElementsSetByUser)
-                h=xml.RowsAsElements;
-            if(h)
+                rowsAsElements=xml.RowsAsElements;
+            if(rowsAsElements)
             {
                 XPathNodeIterator nl=c.SelectChildren(XPathNodeType.Element);
                 IEnumerator enm = nl.GetEnumerator();

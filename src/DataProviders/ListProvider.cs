@@ -205,11 +205,11 @@ namespace ChartFX.WinForms.DataProviders
         }
 
         public override object GetValue(object component) {
-            var num = (int) component;
-            if (num >= list.Count) {
+            var index = (int) component;
+            if (index >= list.Count) {
                 return null;
             }
-            return list[num];
+            return list[index];
         }
     }
 
