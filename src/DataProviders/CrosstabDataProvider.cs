@@ -29,7 +29,7 @@ namespace ChartFX.WinForms.DataProviders
             {
                 if (destinationType == typeof(InstanceDescriptor))
                 {
-                    ConstructorInfo constructorInfo = typeof(CrosstabDataProvider).GetConstructor(new Type[0]);
+                    ConstructorInfo constructorInfo = typeof(CrosstabDataProvider).GetConstructor(Type.EmptyTypes);
                     return new InstanceDescriptor(constructorInfo, new object[0], false);
                 }
                 return base.ConvertTo(context, culture, value, destinationType);

@@ -7,8 +7,7 @@ namespace ChartFX.WinForms.DataProviders {
         static ResourceSet resourceSet;
 
         static string GetResourceName(string name) {
-            String namespace2 = typeof(ResourceStrings).Namespace;
-            return (namespace2 + "." + name).Replace("DataProviders", "Data");
+            return (typeof(ResourceStrings).Namespace + "." + name).Replace("DataProviders", "Data");
         }
 
         static ResourceManager CreateResourceManager(string name, Type usingResourceSet) {
